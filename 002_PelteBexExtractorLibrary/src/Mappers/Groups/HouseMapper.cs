@@ -1,0 +1,11 @@
+using FrogExtractorLibrary.Data.Groups;
+
+namespace PelteBexExtractorLibrary.Mappers.Groups
+{
+    /// <summary>
+    /// Shares its name with the Members HouseMapper; only the namespace tells them apart.
+    /// </summary>
+    public class HouseMapper
+    {
+    }
+}
