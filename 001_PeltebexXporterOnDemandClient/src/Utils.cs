@@ -151,7 +151,8 @@ namespace Peltebex.XporterOnDemand.Client
 
             try
             {
-                var r = url.WithHeader("Accept", "application/json");
+                // Every status comes back, so the status handling below decides what is an error.
+                var r = url.WithHeader("Accept", "application/json").AllowAnyHttpStatus();
                 if (auth != null)
                 {
                     var authParts = auth.Split(new char[] { ' ' });

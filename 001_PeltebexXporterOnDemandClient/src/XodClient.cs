@@ -302,8 +302,9 @@ namespace Peltebex.XporterOnDemand.Client {
         }
 
         /// <summary>
-        /// Returns the raw JSON wrapped in K. When throwexceptions is false, a WebException with an
-        /// HTTP response becomes a K that carries the body, status and headers. If
+        /// Returns the raw JSON wrapped in K. When throwexceptions is false, a failed status (a
+        /// XodClientUtilsException with a Result, or a WebException with an HTTP response) becomes
+        /// a K that carries the body, status and headers. If
         /// throwHttpResponseExceptions is also set, it is rethrown as XodClientUtilsException with
         /// that K attached.
         /// </summary>
@@ -313,6 +314,18 @@ namespace Peltebex.XporterOnDemand.Client {
                 var ret = new K();
                 ret.JsonString = res;
                 return (K)ret;
+            } catch (XodClientUtilsException xex) when (!throwexceptions && xex.Result != null) {
+                // The async post reports a failed status this way, with the body and status in
+                // Result.
+                K ret = new K();
+                ret.JsonString = xex.Result.StringResult;
+                ret.StatusCode = xex.Result.StatusCode;
+                ret.StatusDescription = xex.Result.StatusDescription;
+                ret.Headers = xex.Result.Headers;
+                if (throwHttpResponseExceptions) {
+                    throw new XodClientUtilsException(xex.Message, xex) { Response = ret, StatusCode = ret.StatusCode, StatusDescription = ret.StatusDescription };
+                }
+                return ret;
             } catch (WebException wex) {
                 if (!throwexceptions) {
                     // pex is null when the WebException has no HTTP response, as with a timeout or
@@ -350,7 +363,7 @@ namespace Peltebex.XporterOnDemand.Client {
                 string url = _endpointUrl(endpoint, nvc);
                 // Errors are thrown only when throwHttpResponseExceptions is set. Otherwise the
                 // status and body of a failed call are returned in K.
-                var hsr = await Utils.HttpStringResultAsync(HttpMethod.Get, url, this.Token, throwOnError: throwHttpResponseExceptions);
+                var hsr = await Utils.HttpStringResultAsync(HttpMethod.Get, url, this.Token, EnsureSuccessStatusCode: throwHttpResponseExceptions);
                 var ret = new K();
                 ret.JsonString = hsr.StringResult;
                 ret.StatusCode = hsr.StatusCode;

@@ -1,6 +1,4 @@
-using FrogExtractorLibrary.Extractors;
 using FrogExtractorLibrary.Settings;
-using FrogExtractorLibrary.Utils;
 using Peltebex.XporterOnDemand.Client;
 using PelteBexExtractorLibrary.Gateways;
 using Newtonsoft.Json.Linq;
@@ -190,8 +188,9 @@ namespace PelteBexExtractorLibrary
 
                 if(pageNumber < pageCount)
                 {
-                    // This writes into the caller's collection, so the caller's nvc ends up
-                    // holding the last page number.
+                    // The next page is asked for on a copy, so a caller that reuses its nvc for
+                    // another call starts again at the first page.
+                    nvc = new NameValueCollection(nvc);
                     nvc["page"] = (pageNumber + 1).ToString();
 
                     // One recursive call per remaining page, so a very high page count deepens the

@@ -1,7 +1,6 @@
 using FrogExtractorLibrary.Data;
 using FrogExtractorLibrary.Gateways;
 using FrogExtractorLibrary.Settings;
-using FrogExtractorLibrary.Extraordinary;
 using PelteBexExtractorLibrary.Mappers.Users;
 
 namespace PelteBexExtractorLibrary.Gateways

@@ -1,8 +1,6 @@
 using FrogExtractorLibrary.Data;
 using FrogExtractorLibrary.Gateways;
 using FrogExtractorLibrary.Settings;
-using FrogExtractorLibrary.Utils;
-using FrogExtractorLibrary.Extraordinary;
 using PelteBexExtractorLibrary.Mappers;
 using PelteBexExtractorLibrary.Gateways.Documents;
 

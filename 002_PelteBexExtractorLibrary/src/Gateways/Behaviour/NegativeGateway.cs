@@ -102,12 +102,12 @@ namespace PelteBexExtractorLibrary.Gateways.Behaviour
                     foreach (var studentsConduct in studentConductsLookup[((string)studentConduct["Id"])])
                     {
                         negative.StudentIds.Add((string)studentsConduct["StudentId"]);
-                        if ((studentConduct["Points"] != null) &&
-                        (studentConduct["Points"].Type != JTokenType.Null))
+                        if ((studentsConduct["Points"] != null) &&
+                        (studentsConduct["Points"].Type != JTokenType.Null))
                             negative.Points = (int)studentsConduct["Points"];
 
-                        if ((studentConduct["Outcome"] != null) &&
-                            (studentConduct["Outcome"].Type != JTokenType.Null))
+                        if ((studentsConduct["Outcome"] != null) &&
+                            (studentsConduct["Outcome"].Type != JTokenType.Null))
                             negative.Outcome = (string)studentsConduct["Outcome"];
                     }
                 }

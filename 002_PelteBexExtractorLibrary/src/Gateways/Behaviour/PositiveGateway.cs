@@ -98,8 +98,8 @@ namespace PelteBexExtractorLibrary.Gateways.Behaviour
                     foreach (var studentsConduct in studentConductsLookup[((string)studentConduct["Id"])])
                     {
                         positive.StudentIds.Add((string)studentsConduct["StudentId"]);
-                        if ((studentConduct["Points"] != null) &&
-                        (studentConduct["Points"].Type != JTokenType.Null))
+                        if ((studentsConduct["Points"] != null) &&
+                        (studentsConduct["Points"].Type != JTokenType.Null))
                             positive.Points = (int)studentsConduct["Points"];
                     }
                 }

@@ -1,4 +1,3 @@
-using FrogExtractorLibrary.Data.Documents;
 using FrogExtractorLibrary.Settings;
 
 namespace PelteBexExtractorLibrary.Gateways.Documents

@@ -40,7 +40,7 @@ namespace PelteBexExtractorLibrary.Gateways.Groups
             peltebex_params.Add("options", "includeStaffMembers");
             // ApiCallNew is given "Group", and the loop below walks the children of what comes
             // back as the group records.
-            JObject peltebex_data = Controller.Instance.ApiCallNew(school, "xod.1.Groups", peltebex_params, "Group");
+            JArray peltebex_data = Controller.Instance.ApiCallNew(school, "xod.1.Groups", peltebex_params, "Group");
 
             foreach (JToken obj in peltebex_data.Children())
             {

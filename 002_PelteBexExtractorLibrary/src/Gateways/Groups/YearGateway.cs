@@ -37,7 +37,7 @@ namespace PelteBexExtractorLibrary.Gateways.Groups
 
             System.Collections.Specialized.NameValueCollection peltebex_params = new System.Collections.Specialized.NameValueCollection();
             peltebex_params.Add("Type", "YearGrp");
-            JObject peltebex_data = Controller.Instance.ApiCallNew(school, "xod.1.Groups", peltebex_params, "Group");
+            JArray peltebex_data = Controller.Instance.ApiCallNew(school, "xod.1.Groups", peltebex_params, "Group");
 
             foreach (JToken obj in peltebex_data.Children())
             {

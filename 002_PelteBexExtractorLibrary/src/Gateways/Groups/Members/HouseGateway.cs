@@ -41,7 +41,7 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
             peltebex_params.Add("includeStudentMembers", "1");
             // Student members are requested through includeStudentMembers and read from the
             // "StudentMembers" part of the reply.
-            JObject peltebex_data = Controller.Instance.ApiCallNew(school, "xod.1.Groups", peltebex_params, "StudentMembers");
+            JArray peltebex_data = Controller.Instance.ApiCallNew(school, "xod.1.Groups", peltebex_params, "StudentMembers");
 
             foreach (JToken obj in peltebex_data.Children())
             {

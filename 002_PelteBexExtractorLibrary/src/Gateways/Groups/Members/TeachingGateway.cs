@@ -42,7 +42,7 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
             peltebex_params.Add("includeStudentMembers", "1");
             // The reply's "StudentMembers" section is read, so only pupil memberships appear here,
             // not staff.
-            JObject peltebex_data = Controller.Instance.ApiCallNew(school, "xod.1.Groups", peltebex_params, "StudentMembers");
+            JArray peltebex_data = Controller.Instance.ApiCallNew(school, "xod.1.Groups", peltebex_params, "StudentMembers");
 
             foreach (JToken obj in peltebex_data.Children())
             {

@@ -40,7 +40,7 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
             System.Collections.Specialized.NameValueCollection peltebex_params = new System.Collections.Specialized.NameValueCollection();
             peltebex_params.Add("Type", "YearGrp");
             peltebex_params.Add("includeStudentMembers", "1");
-            JObject peltebex_data = Controller.Instance.ApiCallNew(school, "xod.1.Groups", peltebex_params, "StudentMembers");
+            JArray peltebex_data = Controller.Instance.ApiCallNew(school, "xod.1.Groups", peltebex_params, "StudentMembers");
 
             foreach (JToken obj in peltebex_data.Children())
             {

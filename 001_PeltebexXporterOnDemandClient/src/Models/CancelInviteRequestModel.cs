@@ -1,0 +1,7 @@
+namespace Peltebex.XporterOnDemand.Client.Models
+{
+    public class CancelInviteRequestModel
+    {
+        public string estab { get; set; }
+    }
+}
