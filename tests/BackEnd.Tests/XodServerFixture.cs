@@ -20,8 +20,9 @@ namespace BackEnd.Tests
 
         public XodServerProcess(string dataFile, int pageSize)
         {
-            string dll = Path.Combine(Repo.Root, "stubs", "XodServer", "bin", Repo.Configuration, "net10.0", "XodServer.dll");
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+            // Built beside the tests, under the same configuration and framework.
+            string dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "BackEnd.Tests"), Path.Combine("stubs", "XodServer")), "XodServer.dll");
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             foreach (var arg in new[] { dll, "--urls", "http://127.0.0.1:0", "--data", dataFile, "--pageSize", pageSize.ToString() })
             {
                 start.ArgumentList.Add(arg);
@@ -36,7 +37,7 @@ namespace BackEnd.Tests
                     int at = line.IndexOf("Now listening on: ");
                     if (at >= 0) listening.TrySetResult(line.Substring(at + 18).Trim() + "/");
                 }
-                listening.TrySetException(new Exception("The stand-in server stopped before it listened"));
+                listening.TrySetException(new Exception("The stand-in server stopped before it listened: " + process.StandardError.ReadToEnd()));
             });
             if (!listening.Task.Wait(TimeSpan.FromSeconds(60))) throw new TimeoutException("The stand-in server did not start");
             BaseUrl = listening.Task.Result;
@@ -51,8 +52,6 @@ namespace BackEnd.Tests
     public static class Repo
     {
         public static readonly string Root = FindRoot();
-
-        public static string Configuration => new DirectoryInfo(AppContext.BaseDirectory).Parent.Parent.Name;
 
         private static string FindRoot()
         {
