@@ -114,8 +114,9 @@ class XodService
             ? new JObject((await request.ReadFormAsync()).Select(kv => new JProperty(kv.Key, kv.Value.ToString())))
             : await Body(request);
         string estab = (string)f["estab"], relyingParty = (string)f["relyingParty"], password = (string)f["password"];
+        var partner = Partner(relyingParty);
         bool ok = string.IsNullOrEmpty(estab)
-            ? Partner(relyingParty) != null && (string)Partner(relyingParty)["secret"] == password
+            ? partner != null && (string)partner["secret"] == password
             : estab == Estab && password == (string)Data["secret"];
         if (!ok) return Refuse("Unknown estab or relying party, or wrong secret", 401);
         var token = new Token { Estab = estab, RelyingParty = relyingParty, Expires = DateTime.UtcNow.AddHours(1) };
