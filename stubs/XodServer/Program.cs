@@ -199,7 +199,8 @@ class XodService
     /// <summary>
     /// A parameter that names a column keeps the rows equal to it, in any case; a date keeps that
     /// day. NameFrom and NameTo bound the Name column, and DateFrom/DateTo the Date column, both ends
-    /// included. A parameter that names no column doesn't filter.
+    /// included. Students, a comma list of ids, keeps the rows whose StudentId is in it. Another
+    /// parameter that names no column doesn't filter.
     /// </summary>
     private static bool Matches(JObject row, string key, string value)
     {
@@ -210,6 +211,8 @@ class XodService
             if (value.Length == 10 && DateTime.TryParse(value, out day) && DateTime.TryParse((string)cell, out at)) return at.Date == day;
             return string.Equals((string)cell, value, StringComparison.OrdinalIgnoreCase);
         }
+        var student = row.GetValue("StudentId", StringComparison.OrdinalIgnoreCase);
+        if (student != null && key.Equals("Students", StringComparison.OrdinalIgnoreCase)) return value.Split(',').Contains((string)student);
         foreach (var end in new[] { "From", "To" })
         {
             if (!key.EndsWith(end, StringComparison.OrdinalIgnoreCase)) continue;

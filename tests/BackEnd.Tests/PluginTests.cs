@@ -95,7 +95,9 @@ namespace BackEnd.Tests
         public void P5_ExtractsParentsAndTheirRelationships()
         {
             var parents = controller.Users().Parents();
-            Assert.Equal(new[] { "C1", "C2" }, parents.Extract(school).Select(p => p.Id));
+            var extracted = parents.Extract(school);
+            Assert.Equal(new[] { "C1", "C2" }, extracted.Select(p => p.Id));
+            Assert.Equal("Bob and Jo Brown and Bell|Bob and Jo Brown and Bell", $"{extracted[1].ChosenForename} {extracted[1].ChosenSurname}|{extracted[1].LegalForename} {extracted[1].LegalSurname}");
             var links = parents.Relationships().Extract(school);
             Assert.Equal(new[] { "S1:C1:MOTHER", "S2:C2:FATHER" }, links.Select(l => $"{l.ChildId}:{l.ParentId}:{l.RelationshipType}"));
             Assert.All(links, l => Assert.True(l.ParentalResponsibililty));
@@ -160,8 +162,8 @@ namespace BackEnd.Tests
             var assessment = controller.Assessment();
             Assert.Equal(new[] { "Grade:GS1", "Age:", "Decimal:" }, assessment.Aspects().Extract(school).Select(a => $"{a.AspectType}:{a.GradesetId}"));
             Assert.Equal("RS1", assessment.Resultsets().Extract(school).Single().Id);
-            // One call a registration group; the results are asked for over the dates.
-            Assert.Equal(2, assessment.Results().ExtractByDates(school, From, To).Count);
+            // One call a registration group, for its students; the results are asked for over the dates.
+            Assert.Equal(1, assessment.Results().ExtractByDates(school, From, To).Count);
             Assert.Empty(assessment.Results().ExtractByDates(school, new DateTime(2026, 10, 1), new DateTime(2026, 10, 31)));
             Assert.NotNull(assessment.Results().ExtractLatest(school));
         }

@@ -125,23 +125,22 @@ namespace PelteBexExtractorLibrary.Gateways.Users
             Parent dp = new Parent();
             dp.Id = (string)parent_token["Id"];
 
-            // The ampersand replacement goes into a local that is then discarded, so the names
-            // assigned further down come from the raw token.
-            if (parent_token.Contains("Forename"))
+            // " & " in a name is written as " and " in the token, from which the names below are set.
+            if ((string)parent_token["Forename"] != null)
             {
                 string t = (string)parent_token["Forename"];
                 if (t.Contains(" & "))
                 {
-                    t = t.Replace(" & ", " and ");
+                    parent_token["Forename"] = t.Replace(" & ", " and ");
                 }
             }
 
-            if (parent_token.Contains("Surname"))
+            if ((string)parent_token["Surname"] != null)
             {
                 string t = (string)parent_token["Surname"];
                 if (t.Contains(" & "))
                 {
-                    t = t.Replace(" & ", " and ");
+                    parent_token["Surname"] = t.Replace(" & ", " and ");
                 }
             }
 
