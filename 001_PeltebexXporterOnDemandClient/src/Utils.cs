@@ -588,7 +588,8 @@ namespace Peltebex.XporterOnDemand.Client
                 requestStream.Write(bytes, 0, bytes.Length);
                 requestStream.Close();
 
-                return (new StreamReader(request.GetResponse().GetResponseStream())).ReadToEnd();
+                using var response = request.GetResponse();
+                return (new StreamReader(response.GetResponseStream())).ReadToEnd();
             }
             finally
             {
@@ -640,7 +641,8 @@ namespace Peltebex.XporterOnDemand.Client
                     request.Headers["Authorization"] = authorisationHeader(Authorization);
                 }
 
-                return (new StreamReader(request.GetResponse().GetResponseStream())).ReadToEnd();
+                using var response = request.GetResponse();
+                return (new StreamReader(response.GetResponseStream())).ReadToEnd();
             }
             finally
             {

@@ -327,11 +327,11 @@ namespace Peltebex.XporterOnDemand.Client {
                 }
                 return ret;
             } catch (WebException wex) {
-                if (!throwexceptions) {
-                    // pex is null when the WebException has no HTTP response, as with a timeout or
-                    // DNS failure, and the next line would then throw NullReferenceException.
-                    HttpWebResponse pex = wex.Response as HttpWebResponse;
-                    string json = new StreamReader(pex.GetResponseStream()).ReadToEnd();
+                // A WebException with no HTTP response, as with a timeout or DNS failure, has no
+                // status or body to return, so it goes up unchanged.
+                if (!throwexceptions && wex.Response is HttpWebResponse pex) {
+                    using var reader = new StreamReader(pex.GetResponseStream());
+                    string json = reader.ReadToEnd();
                     K ret = new K();
                     ret.JsonString = json;
                     ret.StatusCode = (int)pex.StatusCode;
@@ -352,7 +352,7 @@ namespace Peltebex.XporterOnDemand.Client {
                     }
                     return ret;
                 }
-                // When throwexceptions is true, the original WebException goes up unchanged.
+                // When throwexceptions is true, the original WebException goes up unchanged too.
                 throw;
             }
         }
@@ -453,9 +453,11 @@ namespace Peltebex.XporterOnDemand.Client {
                 ret.StatusCode = 200;
                 ret.StatusDescription = "OK";
                 return ret;
-            } catch (WebException wex) {
-                HttpWebResponse pex = wex.Response as HttpWebResponse;
-                string json = new StreamReader(pex.GetResponseStream()).ReadToEnd();
+            } catch (WebException wex) when (wex.Response is HttpWebResponse pex) {
+                // Only a WebException with an HTTP response is caught; one without, as with a
+                // refused connection, goes up unchanged.
+                using var reader = new StreamReader(pex.GetResponseStream());
+                string json = reader.ReadToEnd();
                 K ret = new K();
                 ret.JsonString = json;
                 ret.StatusCode = (int)pex.StatusCode;

@@ -123,6 +123,8 @@ namespace BackEnd.Tests
             var twoIds = new EndpointResponse("{\"trackingid\":[{\"trackingid\":\"a\"},{\"trackingid\":\"b\"}]}");
             Assert.Null(twoIds.TrackingId);
 
+            Assert.Equal(1, new EndpointResponse("[{\"x\":1}]").Data.Count);
+
             var text = new EndpointResponse(" {not json");
             Assert.Null(text.JsonString);
             Assert.Equal(" {not json", text.ResponseString);

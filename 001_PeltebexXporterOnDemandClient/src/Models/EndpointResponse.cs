@@ -31,10 +31,11 @@ namespace Peltebex.XporterOnDemand.Client.Models
         {
             get
             {
-                // The JSON is parsed once and cached until JsonString is set again.
+                // The JSON, an object or an array, is parsed once and cached until JsonString is
+                // set again.
                 if (d == null && !string.IsNullOrEmpty(jsonString))
                 {
-                    d = JObject.Parse(jsonString);
+                    d = JToken.Parse(jsonString);
                 }
 
                 return d;
@@ -69,13 +70,14 @@ namespace Peltebex.XporterOnDemand.Client.Models
                 }
                 
                 // The cached values are cleared before the re-parse so nothing from the previous
-                // body survives. dbstatus and TrackingId are not cleared, so they keep old values
-                // when the new body has no such tables.
+                // body survives.
                 ds = null;
                 d = null;
                 messages = null;
                 pagination = null;
                 changedRows = null;
+                dbstatus = null;
+                TrackingId = null;
 
                 ExceptionMessage = null;
                 // Reading DataSet here parses the JSON at once, so Messages, Pagination,
@@ -102,7 +104,7 @@ namespace Peltebex.XporterOnDemand.Client.Models
             {
                 if (ds == null && !string.IsNullOrEmpty(JsonString))
                 {
-                    if (Data != null && Data.DataSet != null)
+                    if (Data is JObject && Data.DataSet != null)
                     {
                         try
                         {
@@ -117,9 +119,9 @@ namespace Peltebex.XporterOnDemand.Client.Models
                     }
 
                     // A reply whose Message is "Error" takes its ExceptionMessage from the body.
-                    // Any non-null Message skips the fallback that reads the whole body as a
-                    // DataSet.
-                    if (Data != null && Data.Message != null)
+                    // Any non-null Message skips the fallback that reads the whole body, an array
+                    // among them, as a DataSet.
+                    if (Data is JObject && Data.Message != null)
                     {
                         if (Data.Message == "Error")
                         {

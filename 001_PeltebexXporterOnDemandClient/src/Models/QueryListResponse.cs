@@ -60,7 +60,7 @@ namespace Peltebex.XporterOnDemand.Client.Models
 
             foreach (var s in Scope.Split(','))
             {
-                if (s == "*")
+                if (s.Trim() == "*")
                 {
                     return true;
                 }
