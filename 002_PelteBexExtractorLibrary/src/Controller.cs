@@ -157,8 +157,7 @@ namespace PelteBexExtractorLibrary
 
         /// <summary>
         /// Follows __pagination__ by asking for the next page until PageNumber reaches PageCount,
-        /// and returns the array under key. Example: with 3 pages the result is page 3, then page
-        /// 2's items, then page 1's.
+        /// and returns the array under key, with the pages' items in page order.
         /// </summary>
         public JArray ApiCallNew(School school, string api, NameValueCollection nvc = null, string key = "")
         {
@@ -195,10 +194,9 @@ namespace PelteBexExtractorLibrary
 
                     // One recursive call per remaining page, so a very high page count deepens the
                     // stack.
-                    json_combined = this.ApiCallNew(school, api, nvc, key);
-                    // Merge appends this page after the later pages, so pages come out in reverse
-                    // order.
-                    json_combined.Merge((JArray)resp[key]);
+                    // Merge appends the later pages after this one.
+                    json_combined = (JArray)resp[key];
+                    json_combined.Merge(this.ApiCallNew(school, api, nvc, key));
                 }else{
                     json_combined = (JArray)resp[key];
                 }

@@ -60,6 +60,7 @@ namespace BackEnd.Tests
         public void P3_ExtractsStudents()
         {
             var students = controller.Users().Students();
+            // S1's username row comes twice; the usernames after it are still read.
             var active = students.ExtractActive(school);
             Assert.Equal(new[] { "S1", "S2", "S3" }, active.Select(s => s.Id));
             Assert.Equal(new[] { "aadams", "bbrown", "" }, active.Select(s => s.Username));
@@ -82,6 +83,7 @@ namespace BackEnd.Tests
         [Fact]
         public void P4_ExtractsTeachingAndOtherStaff()
         {
+            // T1's username row comes twice; the usernames after it are still read.
             var teaching = controller.Users().Staff().ExtractTeaching(school);
             Assert.Equal(new[] { "T1", "T2" }, teaching.Select(s => s.Id));
             Assert.Equal(new[] { "tgreen", "" }, teaching.Select(s => s.Username));
@@ -121,6 +123,7 @@ namespace BackEnd.Tests
         [Fact]
         public void P7_ExtractsGroupMembersWithTheIdFallbacks()
         {
+            // A member with no group Id of either kind is dropped.
             var members = controller.Groups().Members();
             Assert.Equal(new[] { "G1:S1", "G2:S2" }, members.House().Extract(school).Select(m => m.GroupId + ":" + m.UserId));
             Assert.Equal(new[] { "G10:S1", "G10:S2", "G11:S3" }, members.Registration().Extract(school).Select(m => m.GroupId + ":" + m.UserId));

@@ -53,17 +53,17 @@ namespace PelteBexExtractorLibrary.Gateways.Timetables
             {
                 foreach (JToken token in learns.Children())
                 {
-                    // Room links are keyed by the row's Id and looked up by lesson Id. RoomId is
+                    // Room links are keyed by their LessonId, as the staff links are. RoomId is
                     // used when present, and Code otherwise.
-                    if (!lesson_rooms.ContainsKey((string)token["Id"]))
+                    if (!lesson_rooms.ContainsKey((string)token["LessonId"]))
                     {
                         if (token["RoomId"] == null)
                         {
-                            lesson_rooms.Add((string)token["Id"], (string)token["Code"]);
+                            lesson_rooms.Add((string)token["LessonId"], (string)token["Code"]);
                         }
                         else
                         {
-                            lesson_rooms.Add((string)token["Id"], (string)token["RoomId"]);
+                            lesson_rooms.Add((string)token["LessonId"], (string)token["RoomId"]);
                         }
                     }
                 }

@@ -221,8 +221,8 @@ namespace PelteBexExtractorLibrary.Gateways.Users
 
         /// <summary>
         /// Custom-field values are keyed by the record's StudentId, which holds the staff Id for
-        /// staff entries; on any failure, including a duplicate key thrown by Add, the pairs added
-        /// so far are returned and the rest are lost.
+        /// staff entries; the first row for a staff Id is kept. If the call fails, the map comes
+        /// back empty and staff are extracted with blank usernames.
         /// </summary>
         protected Dictionary<string, string> parseUsernames(School school)
         {
@@ -242,10 +242,10 @@ namespace PelteBexExtractorLibrary.Gateways.Users
                 foreach (JToken t in vl.Children())
                 {
                     // make the UDFName lower case, so we can string compare, no matter the case
-                    string UDFName = ((string)t["UDFName"]).ToLower();
+                    string UDFName = ((string)t["UDFName"])?.ToLower();
 
                     // filter the xml, as we might find the same UDF against a Student (which would be a duplicate number).
-                    if (UDFName == "staff username")
+                    if (UDFName == "staff username" && !xml_values.ContainsKey((string)t["StudentId"]))
                     {
                         xml_values.Add((string)t["StudentId"], (string)t["UDFValue"]);
                     }

@@ -127,9 +127,8 @@ namespace PelteBexExtractorLibrary.Gateways.Users
         }
 
         /// <summary>
-        /// Any failure in the call or the parsing gives an empty map, so pupils are then extracted
-        /// with blank usernames. A second row for the same student makes Add throw, and the map is
-        /// left holding only the rows read before that point.
+        /// A failed call gives an empty map, so pupils are then extracted with blank usernames. Only
+        /// the first username row for each student is kept.
         /// </summary>
         protected Dictionary<string, string> parseUsernames(School school)
         {
@@ -146,10 +145,10 @@ namespace PelteBexExtractorLibrary.Gateways.Users
 
                 foreach (JToken token in users_array.Children())
                 {
-                    udf_name = ((string)token["UDFName"]).ToLower();
+                    udf_name = ((string)token["UDFName"])?.ToLower();
                     // The name is compared in lower case, so rows are kept whatever casing the
                     // service uses for the field name.
-                    if (udf_name == "student username")
+                    if (udf_name == "student username" && !students.ContainsKey((string)token["StudentId"]))
                     {
                         students.Add(((string)token["StudentId"]), ((string)token["UDFValue"]));
                     }

@@ -48,9 +48,9 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
                 member.GroupId = (string)obj["GroupId"];
                 if (String.IsNullOrEmpty(member.GroupId))
                 {
-                    // For example "GR-123" becomes "123"; if GroupIdaasId is also absent the cast
-                    // gives null and Replace throws.
-                    member.GroupId = ((string)obj["GroupIdaasId"]).Replace("GR-", "");
+                    // For example "GR-123" becomes "123"; if GroupIdaasId is also absent the Id
+                    // stays null and the record is dropped below.
+                    member.GroupId = ((string)obj["GroupIdaasId"])?.Replace("GR-", "");
                 }
                 member.UserId = (string)obj["StudentId"];
                 if (String.IsNullOrEmpty(member.UserId))

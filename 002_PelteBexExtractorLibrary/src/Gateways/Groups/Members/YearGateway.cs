@@ -48,9 +48,9 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
                 member.GroupId = (string)obj["GroupId"];
                 if (String.IsNullOrEmpty(member.GroupId))
                 {
-                    // Strips the "GY-" prefix, so "GY-7" becomes "7"; a missing GroupIdaasId makes
-                    // Replace throw on null.
-                    member.GroupId = ((string)obj["GroupIdaasId"]).Replace("GY-", "");
+                    // Strips the "GY-" prefix, so "GY-7" becomes "7"; a missing GroupIdaasId leaves
+                    // the Id null and the record is dropped below.
+                    member.GroupId = ((string)obj["GroupIdaasId"])?.Replace("GY-", "");
                 }
                 member.UserId = (string)obj["StudentId"];
                 if (String.IsNullOrEmpty(member.UserId))

@@ -54,7 +54,11 @@ namespace PelteBexExtractorLibrary.Gateways.Users.Relationships
                 // other value skips the contact.
                 if(token["parresp"] == null || (string)token["parresp"] == "1") 
                 {
-                    parents_array.Add(parseRel(token));
+                    Parents link = parseRel(token);
+                    if (link != null)
+                    {
+                        parents_array.Add(link);
+                    }
                 }
             }
 
@@ -67,8 +71,8 @@ namespace PelteBexExtractorLibrary.Gateways.Users.Relationships
         }
 
         /// <summary>
-        /// If reading a row fails, the exception message is stored in Id and the partly filled link
-        /// is still returned, so the calling list never loses an entry.
+        /// If reading a row fails, null is returned and the row is dropped, rather than a partly
+        /// filled link being sent on.
         /// </summary>
         Parents parseRel(JToken rel_token)
         {
@@ -89,9 +93,9 @@ namespace PelteBexExtractorLibrary.Gateways.Users.Relationships
                     a.RelationshipType = parseRelationshipType((string)rel_token["Relationship"]);
                 }
             }
-            catch(Exception exc)
+            catch(Exception)
             {
-                a.Id = exc.Message;
+                a = null;
             }
             return a;
         }
