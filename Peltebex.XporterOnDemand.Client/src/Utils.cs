@@ -140,7 +140,7 @@ namespace Peltebex.XporterOnDemand.Client
             var jsonSerSettings = new JsonSerializerSettings();
             jsonSerSettings.NullValueHandling = NullValueHandling.Ignore;
             var json = JsonConvert.SerializeObject(value, Newtonsoft.Json.Formatting.None, jsonSerSettings);
-            return new StringContent(json, Encoding.UTF8, "application/json");
+            return new StringContent(json, Encoding.UTF8, Constants.JsonMediaType);
         }
 
         private static async Task<Tuple<HttpStringResult, T>> HttpSendJsonAsync<T>(HttpMethod method, string url, HttpContent content,
@@ -152,7 +152,7 @@ namespace Peltebex.XporterOnDemand.Client
             try
             {
                 // Every status comes back, so the status handling below decides what is an error.
-                var r = url.WithHeader("Accept", "application/json").AllowAnyHttpStatus();
+                var r = url.WithHeader("Accept", Constants.JsonMediaType).AllowAnyHttpStatus();
                 if (auth != null)
                 {
                     var authParts = auth.Split(new char[] { ' ' });
@@ -163,7 +163,7 @@ namespace Peltebex.XporterOnDemand.Client
                     }
                     else
                     {
-                        var parts = new AuthenticationHeaderValue("Idaas", auth).ToString();
+                        var parts = new AuthenticationHeaderValue(Constants.Idaas, auth).ToString();
                         r = r.WithHeader("Authorization", parts);
                     }
                 }
@@ -257,14 +257,14 @@ namespace Peltebex.XporterOnDemand.Client
             return hash.ComputeHash(message);
         }
 
-        public static string Hash(string key, string message, string hashAlg = "HMACSHA256")
+        public static string Hash(string key, string message, string hashAlg = Constants.DefaultHashAlgName)
         {
             var hash = HMAC.Create(hashAlg);
             hash.Key = Encoding.UTF8.GetBytes(key);
             return Convert.ToBase64String(hash.ComputeHash(Encoding.UTF8.GetBytes(message)));
         }
 
-        public static string Hash(string key, byte[] bytes, string hashAlg = "HMACSHA256")
+        public static string Hash(string key, byte[] bytes, string hashAlg = Constants.DefaultHashAlgName)
         {
             var hash = HMAC.Create(hashAlg);
             hash.Key = Encoding.UTF8.GetBytes(key);
@@ -551,7 +551,7 @@ namespace Peltebex.XporterOnDemand.Client
             System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
             Byte[] bytes = encoding.GetBytes(json);
 
-            return postbytes(url, bytes, "application/json", headers, Authorization);
+            return postbytes(url, bytes, Constants.JsonMediaType, headers, Authorization);
         }
 
         [Obsolete]
@@ -567,7 +567,7 @@ namespace Peltebex.XporterOnDemand.Client
                 {
                     request.Proxy = Proxy;
                 }
-                request.Accept = "application/json";
+                request.Accept = Constants.JsonMediaType;
                 request.ContentType = contentType;
                 request.Method = "POST";
 
@@ -609,7 +609,7 @@ namespace Peltebex.XporterOnDemand.Client
             }
             else
             {
-                return "Idaas " + Authorization;
+                return Constants.Idaas + " " + Authorization;
             }
         }
 
@@ -625,7 +625,7 @@ namespace Peltebex.XporterOnDemand.Client
                 {
                     request.Proxy = Proxy;
                 }
-                request.Accept = "application/json";
+                request.Accept = Constants.JsonMediaType;
                 request.Method = "GET";
 
                 if (headers != null)
@@ -671,7 +671,7 @@ namespace Peltebex.XporterOnDemand.Client
             sw.Start();
             try
             {
-                HttpContent content = new StringContent(json, Encoding.UTF8, "application/json");
+                HttpContent content = new StringContent(json, Encoding.UTF8, Constants.JsonMediaType);
 
                 var nvc = new NameValueCollection();
                 if (headers != null)
@@ -768,7 +768,7 @@ namespace Peltebex.XporterOnDemand.Client
 
         public static byte[] Encrypt(string password, byte[] originalData)
         {
-            using (var algo = SymmetricAlgorithm.Create("AesManaged"))
+            using (var algo = SymmetricAlgorithm.Create(Constants.EncryptAlgName))
             {
                 algo.Key = new Rfc2898DeriveBytes(password, algo.IV, 100).GetBytes(algo.Key.Length);
 
@@ -791,7 +791,7 @@ namespace Peltebex.XporterOnDemand.Client
 
         public static byte[] Decrypt(string password, byte[] encryptedData)
         {
-            using (var algo = SymmetricAlgorithm.Create("AesManaged"))
+            using (var algo = SymmetricAlgorithm.Create(Constants.EncryptAlgName))
             {
                 var iv = new byte[algo.IV.Length];
                 Array.Copy(encryptedData, iv, iv.Length);

@@ -73,9 +73,9 @@ namespace Peltebex.XporterOnDemand.Client {
             // The absolute path replaces any path in OAuthUrl, so only its scheme and host are
             // used.
             var apiBaseUrl = new Uri(new Uri(OAuthUrl), "/API/XporterOnDemand/SchoolRegister").ToString();
-            HttpContent requestContent = new StringContent(rawRequestJson, Encoding.UTF8, "application/json");
+            HttpContent requestContent = new StringContent(rawRequestJson, Encoding.UTF8, Constants.JsonMediaType);
             var resp = await apiBaseUrl
-                .WithHeader("Accept", "application/json")
+                .WithHeader("Accept", Constants.JsonMediaType)
                 .WithHeader("ApplicationId", Utils.headerSafeString(relyingPartyId))
                 .WithHeader("DateTime", timestamp)
                 .WithHeader("Authorization", Utils.headerSafeString("Peltebex " + hash))
@@ -91,10 +91,10 @@ namespace Peltebex.XporterOnDemand.Client {
             var queryString = $"?estab={Uri.EscapeDataString(estab ?? "")}&includePendingAuthorisation={includePendingAuthorisation}";
             var apiBaseUrl = new Uri(new Uri(OAuthUrl), "/API/XodSchools/GetXodSchools" + queryString).ToString();
             var resp = await apiBaseUrl
-                .WithHeader("Accept", "application/json")
+                .WithHeader("Accept", Constants.JsonMediaType)
                 .WithHeader("ApplicationId", Utils.headerSafeString(relyingPartyId))
                 .WithHeader("DateTime", timestamp)
-                .WithHeader("Authorisation", Utils.headerSafeString("Idaas " + relyingPartyaccessToken))
+                .WithHeader("Authorisation", Utils.headerSafeString(Constants.Idaas + " " + relyingPartyaccessToken))
                 .WithTimeout(TimeSpan.FromMinutes(1))
                 .GetAsync()
                 .ReceiveString();
@@ -108,11 +108,11 @@ namespace Peltebex.XporterOnDemand.Client {
             var queryString = $"?estab={Uri.EscapeDataString(estab)}";
             var apiBaseUrl = new Uri(new Uri(OAuthUrl), "/API/XporterEnabled/HasXporter" + queryString).ToString();
             var resp = await apiBaseUrl
-                .WithHeader("Accept", "application/json")
+                .WithHeader("Accept", Constants.JsonMediaType)
                 .WithHeader("ApplicationId", Utils.headerSafeString(relyingPartyId))
                 .WithHeader("WeAcceptPeltebexUsagePolicy", Utils.headerSafeString(WeAcceptPeltebexUsagePolicy.ToString()))
                 .WithHeader("DateTime", timestamp)
-                .WithHeader("Authorisation", Utils.headerSafeString("Idaas " + relyingPartyaccessToken))
+                .WithHeader("Authorisation", Utils.headerSafeString(Constants.Idaas + " " + relyingPartyaccessToken))
                 .WithTimeout(TimeSpan.FromMinutes(1))
                 .GetAsync()
                 .ReceiveString();
@@ -125,14 +125,14 @@ namespace Peltebex.XporterOnDemand.Client {
             var timestamp = DateTime.UtcNow.ToString("s");
             var data = new CancelInviteRequestModel();
             data.estab = estab;
-            HttpContent requestContent = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
+            HttpContent requestContent = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, Constants.JsonMediaType);
             var apiBaseUrl = new Uri(new Uri(OAuthUrl), "/API/XporterOnDemand/CancelInvitation").ToString();
             var resp = await apiBaseUrl
-                .WithHeader("Accept", "application/json")
+                .WithHeader("Accept", Constants.JsonMediaType)
                 .WithHeader("ApplicationId", Utils.headerSafeString(relyingPartyId))
                 .WithHeader("WeAcceptPeltebexUsagePolicy", Utils.headerSafeString(WeAcceptPeltebexUsagePolicy.ToString()))
                 .WithHeader("DateTime", timestamp)
-                .WithHeader("Authorisation", Utils.headerSafeString("Idaas " + relyingPartyaccessToken))
+                .WithHeader("Authorisation", Utils.headerSafeString(Constants.Idaas + " " + relyingPartyaccessToken))
                 .WithTimeout(TimeSpan.FromMinutes(1))
                 .PostAsync(requestContent)
                 .ReceiveString();
@@ -280,17 +280,17 @@ namespace Peltebex.XporterOnDemand.Client {
 
         public async Task<EndpointResponse> UpdateStudentAttendanceAsync(AttendanceUpdateRequest model, bool throwexceptions = true) {
             var url = Utils.BuildUrl(EventService + "Attendance/", null);
-            return await postAsync<EndpointResponse>(url, model, null, "Idaas " + this.Token, throwexceptions);
+            return await postAsync<EndpointResponse>(url, model, null, Constants.Idaas + " " + this.Token, throwexceptions);
         }
 
         public async Task<EndpointResponse> WritebackAsync(string id, object model, bool throwexceptions = true) {
             string nvc = Utils.BuildUrl(EventService + "Writeback/?id=" + Uri.EscapeDataString(id), null);
-            return await postAsync<EndpointResponse>(nvc, model, null, "Idaas " + this.Token, throwexceptions);
+            return await postAsync<EndpointResponse>(nvc, model, null, Constants.Idaas + " " + this.Token, throwexceptions);
         }
 
         public async Task<K> WritebackAsync<K>(string id, object model, bool throwexceptions = true) where K : EndpointResponse, new() {
             string nvc = Utils.BuildUrl(EventService + "Writeback/?id=" + Uri.EscapeDataString(id), null);
-            return await postAsync<K>(nvc, model, null, "Idaas " + this.Token, throwexceptions);
+            return await postAsync<K>(nvc, model, null, Constants.Idaas + " " + this.Token, throwexceptions);
         }
 
         public async Task<K> WritebackDataSetBlobAsync<K>(DataSet model, string blobname, string blobscope, bool throwexceptions = true) where K : EndpointResponse, new() {
@@ -298,7 +298,7 @@ namespace Peltebex.XporterOnDemand.Client {
             param["blobname"] = blobname;
             param["blobscope"] = blobscope;
             string nvc = Utils.BuildUrl(EventService + "Writeback/?id=DataSetBlob", param);
-            return await postAsync<K>(nvc, model, null, "Idaas " + this.Token, throwexceptions);
+            return await postAsync<K>(nvc, model, null, Constants.Idaas + " " + this.Token, throwexceptions);
         }
 
         /// <summary>
@@ -578,7 +578,7 @@ namespace Peltebex.XporterOnDemand.Client {
             };
             // Unlike postAsync, this throws on any HTTP error and ignores
             // throwHttpResponseExceptions.
-            var json = await Utils.PostJsonAsync(url, req, null, "Idaas " + this.Token);
+            var json = await Utils.PostJsonAsync(url, req, null, Constants.Idaas + " " + this.Token);
             return JsonConvert.DeserializeObject<EndpointInfo>(json);
         }
 
@@ -592,7 +592,7 @@ namespace Peltebex.XporterOnDemand.Client {
                 RP = RP,
             };
             // The raw response string is returned without being deserialised.
-            var resp = await Utils.PostJsonAsync(url, req, null, "Idaas " + this.Token);
+            var resp = await Utils.PostJsonAsync(url, req, null, Constants.Idaas + " " + this.Token);
             return resp;
         }
 
