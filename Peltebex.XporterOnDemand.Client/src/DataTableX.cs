@@ -183,7 +183,6 @@ public static class DataTableX
 
     public static EndpointResponse ToEndpointResponse(this DataSet ds)
     {
-        EndpointResponse Response = new EndpointResponse() { DataSet = ds };
-        return Response;
+        return new EndpointResponse() { DataSet = ds };
     }
 }

@@ -339,8 +339,7 @@ namespace Peltebex.XporterOnDemand.Client
                 uid: uid, pwd: pwd,
                 encryptionkey: encryptionkey, deviceid: deviceid);
 
-            var ret = PostJson<STSTokenResponse>(STSurl(sts, "idaas/sts/STS/GetToken"), tokenRequest);
-            return ret;
+            return PostJson<STSTokenResponse>(STSurl(sts, "idaas/sts/STS/GetToken"), tokenRequest);
         }
 
         public static TokenRequestModel GetTokenRequest(string thirdpartyid,
@@ -443,8 +442,6 @@ namespace Peltebex.XporterOnDemand.Client
         public static async Task<STSGetPresencesResponse> GetPresencesAsync(string sts,
             string thirdpartyid, string thirdpartysecret, string token)
         {
-            var formParams = new List<KeyValuePair<string, string>>();
-
             var datetime = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss");
             string signature = Utils.MD5(thirdpartysecret + "." + token + "." + datetime);
 
@@ -476,14 +473,7 @@ namespace Peltebex.XporterOnDemand.Client
         public static string PostJson(string url, object obj, Dictionary<string, string> headers = null)
         {
             var json = JsonConvert.SerializeObject(obj);
-            var retjson = postjson(url, json, headers);
-
-            if (retjson != null)
-            {
-                return retjson;
-            }
-
-            return null;
+            return postjson(url, json, headers);
         }
 
         public static async Task<string> PostJsonAsync(string url, object obj, Dictionary<string, string> headers = null, string Authorization = null)
@@ -494,14 +484,7 @@ namespace Peltebex.XporterOnDemand.Client
 
         public static async Task<string> PostJsonStringAsync(string url, string json, Dictionary<string, string> headers = null, string Authorization = null)
         {
-            var retjson = await postjsonAsync(url, json, headers, Authorization);
-
-            if (retjson != null)
-            {
-                return retjson;
-            }
-
-            return null;
+            return await postjsonAsync(url, json, headers, Authorization);
         }
 
         [Obsolete]

@@ -221,15 +221,15 @@ namespace Peltebex.XporterOnDemand.Client {
                 var az = XDocument.Parse(response.StringResult);
                 // Queue responses are XML. Only the first QueueMessage is returned, and any
                 // missing element comes back as null.
-                var items = az.Descendants((XName)"QueueMessage").Select(c => {
+                var items = az.Descendants("QueueMessage").Select(c => {
                     return new AzureQueueMessageEntry() {
-                        MessageId = c.Descendants((XName)"MessageId").Select(s => s.Value).FirstOrDefault(),
-                        InsertionTime = c.Descendants((XName)"InsertionTime").Select(s => s.Value).FirstOrDefault(),
-                        ExpirationTime = c.Descendants((XName)"ExpirationTime").Select(s => s.Value).FirstOrDefault(),
-                        PopReceipt = c.Descendants((XName)"PopReceipt").Select(s => s.Value).FirstOrDefault(),
-                        TimeNextVisible = c.Descendants((XName)"TimeNextVisible").Select(s => s.Value).FirstOrDefault(),
-                        MessageText = c.Descendants((XName)"MessageText").Select(s => s.Value).FirstOrDefault(),
-                        DequeueCount = int.Parse(c.Descendants((XName)"DequeueCount").Select(s => s.Value).FirstOrDefault() ?? "0"),
+                        MessageId = c.Descendants("MessageId").Select(s => s.Value).FirstOrDefault(),
+                        InsertionTime = c.Descendants("InsertionTime").Select(s => s.Value).FirstOrDefault(),
+                        ExpirationTime = c.Descendants("ExpirationTime").Select(s => s.Value).FirstOrDefault(),
+                        PopReceipt = c.Descendants("PopReceipt").Select(s => s.Value).FirstOrDefault(),
+                        TimeNextVisible = c.Descendants("TimeNextVisible").Select(s => s.Value).FirstOrDefault(),
+                        MessageText = c.Descendants("MessageText").Select(s => s.Value).FirstOrDefault(),
+                        DequeueCount = int.Parse(c.Descendants("DequeueCount").Select(s => s.Value).FirstOrDefault() ?? "0"),
                     };
                 });
                 return items.FirstOrDefault();
@@ -313,7 +313,7 @@ namespace Peltebex.XporterOnDemand.Client {
                 var res = await Utils.PostJsonAsync(url, obj, headers, Authorization);
                 var ret = new K();
                 ret.JsonString = res;
-                return (K)ret;
+                return ret;
             } catch (XodClientUtilsException xex) when (!throwexceptions && xex.Result != null) {
                 // The async post reports a failed status this way, with the body and status in
                 // Result.
@@ -368,7 +368,7 @@ namespace Peltebex.XporterOnDemand.Client {
                 ret.JsonString = hsr.StringResult;
                 ret.StatusCode = hsr.StatusCode;
                 ret.StatusDescription = hsr.StatusDescription;
-                return (K)ret;
+                return ret;
             }
             catch (XodClientUtilsException wex)
             {
@@ -592,8 +592,7 @@ namespace Peltebex.XporterOnDemand.Client {
                 RP = RP,
             };
             // The raw response string is returned without being deserialised.
-            var resp = await Utils.PostJsonAsync(url, req, null, Constants.Idaas + " " + this.Token);
-            return resp;
+            return await Utils.PostJsonAsync(url, req, null, Constants.Idaas + " " + this.Token);
         }
 
         
