@@ -134,11 +134,11 @@ public static class DataTableX
         {
             List<T> list = new List<T>();
 
-            var type = new T();
+            var instance = new T();
             // Only members whose names match a column are mapped; extra columns and unmatched
             // members are ignored.
-            var properties = type.GetType().GetProperties().Where(w => table.Columns[w.Name] != null).ToList();
-            var fields = type.GetType().GetFields().Where(w => table.Columns[w.Name] != null).ToList();
+            var properties = instance.GetType().GetProperties().Where(w => table.Columns[w.Name] != null).ToList();
+            var fields = instance.GetType().GetFields().Where(w => table.Columns[w.Name] != null).ToList();
 
             foreach (var row in table.AsEnumerable())
             {
@@ -158,11 +158,11 @@ public static class DataTableX
                     }
                 }
 
-                foreach (var pro in fields)
+                foreach (var field in fields)
                 {
                     try
                     {
-                        pro.SetValue(obj, Convert.ChangeType(row[pro.Name], pro.FieldType));
+                        field.SetValue(obj, Convert.ChangeType(row[field.Name], field.FieldType));
                     }
                     catch
                     {

@@ -284,21 +284,21 @@ namespace Peltebex.XporterOnDemand.Client {
         }
 
         public async Task<EndpointResponse> WritebackAsync(string id, object model, bool throwexceptions = true) {
-            string nvc = Utils.BuildUrl(EventService + "Writeback/?id=" + Uri.EscapeDataString(id), null);
-            return await postAsync<EndpointResponse>(nvc, model, null, Constants.Idaas + " " + this.Token, throwexceptions);
+            string url = Utils.BuildUrl(EventService + "Writeback/?id=" + Uri.EscapeDataString(id), null);
+            return await postAsync<EndpointResponse>(url, model, null, Constants.Idaas + " " + this.Token, throwexceptions);
         }
 
         public async Task<K> WritebackAsync<K>(string id, object model, bool throwexceptions = true) where K : EndpointResponse, new() {
-            string nvc = Utils.BuildUrl(EventService + "Writeback/?id=" + Uri.EscapeDataString(id), null);
-            return await postAsync<K>(nvc, model, null, Constants.Idaas + " " + this.Token, throwexceptions);
+            string url = Utils.BuildUrl(EventService + "Writeback/?id=" + Uri.EscapeDataString(id), null);
+            return await postAsync<K>(url, model, null, Constants.Idaas + " " + this.Token, throwexceptions);
         }
 
         public async Task<K> WritebackDataSetBlobAsync<K>(DataSet model, string blobname, string blobscope, bool throwexceptions = true) where K : EndpointResponse, new() {
             var param = new NameValueCollection();
             param["blobname"] = blobname;
             param["blobscope"] = blobscope;
-            string nvc = Utils.BuildUrl(EventService + "Writeback/?id=DataSetBlob", param);
-            return await postAsync<K>(nvc, model, null, Constants.Idaas + " " + this.Token, throwexceptions);
+            string url = Utils.BuildUrl(EventService + "Writeback/?id=DataSetBlob", param);
+            return await postAsync<K>(url, model, null, Constants.Idaas + " " + this.Token, throwexceptions);
         }
 
         /// <summary>
@@ -370,18 +370,18 @@ namespace Peltebex.XporterOnDemand.Client {
                 ret.StatusDescription = hsr.StatusDescription;
                 return ret;
             }
-            catch (XodClientUtilsException wex)
+            catch (XodClientUtilsException xex)
             {
                 // An error response with a body is still returned as K when throwing is off; an
                 // error without a body is always rethrown.
                 if (!throwHttpResponseExceptions
-                    && wex.Result != null
-                    && wex.Result.StringResult != null)
+                    && xex.Result != null
+                    && xex.Result.StringResult != null)
                 {
                     K ret = new K();
-                    ret.JsonString = wex.Result.StringResult;
-                    ret.StatusCode = wex.Result.StatusCode;
-                    ret.StatusDescription = wex.Result.StatusDescription;
+                    ret.JsonString = xex.Result.StringResult;
+                    ret.StatusCode = xex.Result.StatusCode;
+                    ret.StatusDescription = xex.Result.StatusDescription;
                     return ret;
                 }
                 throw;

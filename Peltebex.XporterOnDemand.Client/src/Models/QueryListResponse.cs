@@ -58,38 +58,38 @@ namespace Peltebex.XporterOnDemand.Client.Models
                 return true;
             }
 
-            foreach (var s in Scope.Split(','))
+            foreach (var alternative in Scope.Split(','))
             {
-                if (s.Trim() == "*")
+                if (alternative.Trim() == "*")
                 {
                     return true;
                 }
 
-                var s2 = s.Split('&');
+                var terms = alternative.Split('&');
                 // The alternative passes only if it has at least one non-blank term and every term
                 // is held. A blank alternative such as "a,,b" or " & " never passes.
-                var haveallSessionScopes = false;
-                var haveAnySessionScope = true;
+                var lastTermHeld = false;
+                var allTermsHeld = true;
 
-                foreach (var s3 in s2)
+                foreach (var term in terms)
                 {
-                    var s4 = s3.Trim();
+                    var trimmedTerm = term.Trim();
                     // Blank terms are skipped, so "a& " behaves like "a".
-                    if (s4 != "")
+                    if (trimmedTerm != "")
                     {
-                        if (sessionscopes.Contains(s4))
+                        if (sessionscopes.Contains(trimmedTerm))
                         {
-                            haveallSessionScopes = true;
+                            lastTermHeld = true;
                         }
                         else
                         {
-                            haveallSessionScopes = false;
-                            haveAnySessionScope = false;
+                            lastTermHeld = false;
+                            allTermsHeld = false;
                         }
                     }
                 }
 
-                if (haveallSessionScopes && haveAnySessionScope)
+                if (lastTermHeld && allTermsHeld)
                 {
                     return true;
                 }
@@ -105,18 +105,18 @@ namespace Peltebex.XporterOnDemand.Client.Models
         /// </summary>
         public static List<string> ScopesUsedList(string Scope)
         {
-            var s = new List<string>();
+            var scopes = new List<string>();
 
             if (!string.IsNullOrEmpty(Scope) && Scope != "*")
             {
-                foreach (var p in Scope.Split(','))
+                foreach (var alternative in Scope.Split(','))
                 {
-                    foreach (var i in p.Split('&'))
+                    foreach (var term in alternative.Split('&'))
                     {
-                        var s2 = i.Trim();
-                        if (s2 != "" && s2 != "*")
+                        var scope = term.Trim();
+                        if (scope != "" && scope != "*")
                         {
-                            s.Add(s2);
+                            scopes.Add(scope);
                         }
                     }
                 }
@@ -124,7 +124,7 @@ namespace Peltebex.XporterOnDemand.Client.Models
 
             // Distinct keeps the first occurrence of each scope, so the order of first appearance
             // is preserved.
-            return s.Distinct().ToList();
+            return scopes.Distinct().ToList();
         }
     }
 }
