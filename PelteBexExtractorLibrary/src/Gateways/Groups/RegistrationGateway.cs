@@ -30,10 +30,10 @@ namespace PelteBexExtractorLibrary.Gateways.Groups
         /// Builds one registration group per returned group that has both an Id and a Name; groups
         /// missing either are dropped.
         /// </summary>
-        protected override List<global::FrogExtractorLibrary.Data.Groups.Registration> _Extract(School school)
+        protected override List<FrogExtractorLibrary.Data.Groups.Registration> _Extract(School school)
         {
-            List<global::FrogExtractorLibrary.Data.Groups.Registration> registrations_list = new List<global::FrogExtractorLibrary.Data.Groups.Registration>();
-            global::FrogExtractorLibrary.Data.Groups.Registration registration = new global::FrogExtractorLibrary.Data.Groups.Registration();
+            List<FrogExtractorLibrary.Data.Groups.Registration> registrations_list = new List<FrogExtractorLibrary.Data.Groups.Registration>();
+            FrogExtractorLibrary.Data.Groups.Registration registration = new FrogExtractorLibrary.Data.Groups.Registration();
 
             System.Collections.Specialized.NameValueCollection peltebex_params = new System.Collections.Specialized.NameValueCollection();
             peltebex_params.Add("Type", "RegGrp");
@@ -44,7 +44,7 @@ namespace PelteBexExtractorLibrary.Gateways.Groups
 
             foreach (JToken obj in peltebex_data.Children())
             {
-                registration = new global::FrogExtractorLibrary.Data.Groups.Registration();
+                registration = new FrogExtractorLibrary.Data.Groups.Registration();
                 if (obj["Id"].Type != JTokenType.Null && obj["Name"].Type != JTokenType.Null)
                 {
                     registration.Id = (string)obj["Id"];

@@ -30,10 +30,10 @@ namespace PelteBexExtractorLibrary.Gateways.Groups
         /// <summary>
         /// Builds one year group per returned group; records lacking an Id or a Name are skipped.
         /// </summary>
-        protected override List<global::FrogExtractorLibrary.Data.Groups.Year> _Extract(School school)
+        protected override List<FrogExtractorLibrary.Data.Groups.Year> _Extract(School school)
         {
-            List<global::FrogExtractorLibrary.Data.Groups.Year> years_list = new List<global::FrogExtractorLibrary.Data.Groups.Year>();
-            global::FrogExtractorLibrary.Data.Groups.Year year = new global::FrogExtractorLibrary.Data.Groups.Year();
+            List<FrogExtractorLibrary.Data.Groups.Year> years_list = new List<FrogExtractorLibrary.Data.Groups.Year>();
+            FrogExtractorLibrary.Data.Groups.Year year = new FrogExtractorLibrary.Data.Groups.Year();
 
             System.Collections.Specialized.NameValueCollection peltebex_params = new System.Collections.Specialized.NameValueCollection();
             peltebex_params.Add("Type", "YearGrp");
@@ -41,7 +41,7 @@ namespace PelteBexExtractorLibrary.Gateways.Groups
 
             foreach (JToken obj in peltebex_data.Children())
             {
-                year = new global::FrogExtractorLibrary.Data.Groups.Year();
+                year = new FrogExtractorLibrary.Data.Groups.Year();
                 // A record that throws while being read is still added with whatever fields were
                 // set before the failure, possibly none.
                 try

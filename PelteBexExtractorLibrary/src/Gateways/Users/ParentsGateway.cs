@@ -69,7 +69,7 @@ namespace PelteBexExtractorLibrary.Gateways.Users
             NameValueCollection parameters = new NameValueCollection();
 
            // No parameters are sent, so the whole contact list is fetched for the school.
-           JArray mylist = (JArray)Controller.Instance.ApiCallNew(school, "xod.1.Contacts", parameters, "Contacts");
+           JArray mylist = Controller.Instance.ApiCallNew(school, "xod.1.Contacts", parameters, "Contacts");
             
            // The List.Contains check is linear, so cost grows as contacts times priority-one
            // links; a contact linked to several students appears once in the output, since the
@@ -101,7 +101,7 @@ namespace PelteBexExtractorLibrary.Gateways.Users
 
             // The same ContactId can be added more than once when a contact has priority 1 for
             // several students; the only effect is a longer lookup list.
-            JArray vl = (JArray)Controller.Instance.ApiCallNew(school, "xod.1.StudentContacts", parameters, "StudentContact");
+            JArray vl = Controller.Instance.ApiCallNew(school, "xod.1.StudentContacts", parameters, "StudentContact");
 
             foreach (JToken t in vl.Children())
             {

@@ -31,10 +31,10 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
         /// Lists one house membership per student member record, with no check for empty group or
         /// student Ids.
         /// </summary>
-        protected override List<global::FrogExtractorLibrary.Data.Groups.Members.House> _Extract(School school)
+        protected override List<FrogExtractorLibrary.Data.Groups.Members.House> _Extract(School school)
         {
-            List<global::FrogExtractorLibrary.Data.Groups.Members.House> members_list = new List<global::FrogExtractorLibrary.Data.Groups.Members.House>();
-            global::FrogExtractorLibrary.Data.Groups.Members.House member = new global::FrogExtractorLibrary.Data.Groups.Members.House();
+            List<FrogExtractorLibrary.Data.Groups.Members.House> members_list = new List<FrogExtractorLibrary.Data.Groups.Members.House>();
+            FrogExtractorLibrary.Data.Groups.Members.House member = new FrogExtractorLibrary.Data.Groups.Members.House();
 
             System.Collections.Specialized.NameValueCollection peltebex_params = new System.Collections.Specialized.NameValueCollection();
             peltebex_params.Add("Type", "HouseGrp");
@@ -45,7 +45,7 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
 
             foreach (JToken obj in peltebex_data.Children())
             {
-                member = new global::FrogExtractorLibrary.Data.Groups.Members.House();
+                member = new FrogExtractorLibrary.Data.Groups.Members.House();
                 member.GroupId = (string)obj["GroupId"];
                 member.UserId = (string)obj["StudentId"];
 

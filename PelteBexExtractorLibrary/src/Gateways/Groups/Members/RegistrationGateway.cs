@@ -32,10 +32,10 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
         /// Lists registration memberships, falling back to alternate identifier fields and dropping
         /// records that still lack a group or student Id.
         /// </summary>
-        protected override List<global::FrogExtractorLibrary.Data.Groups.Members.Registration> _Extract(School school)
+        protected override List<FrogExtractorLibrary.Data.Groups.Members.Registration> _Extract(School school)
         {
-            List<global::FrogExtractorLibrary.Data.Groups.Members.Registration> members_list = new List<global::FrogExtractorLibrary.Data.Groups.Members.Registration>();
-            global::FrogExtractorLibrary.Data.Groups.Members.Registration member = new global::FrogExtractorLibrary.Data.Groups.Members.Registration();
+            List<FrogExtractorLibrary.Data.Groups.Members.Registration> members_list = new List<FrogExtractorLibrary.Data.Groups.Members.Registration>();
+            FrogExtractorLibrary.Data.Groups.Members.Registration member = new FrogExtractorLibrary.Data.Groups.Members.Registration();
 
             System.Collections.Specialized.NameValueCollection peltebex_params = new System.Collections.Specialized.NameValueCollection();
             peltebex_params.Add("Type", "RegGrp");
@@ -44,7 +44,7 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
 
             foreach (JToken obj in peltebex_data.Children())
             {
-                member = new global::FrogExtractorLibrary.Data.Groups.Members.Registration();
+                member = new FrogExtractorLibrary.Data.Groups.Members.Registration();
                 member.GroupId = (string)obj["GroupId"];
                 if (String.IsNullOrEmpty(member.GroupId))
                 {

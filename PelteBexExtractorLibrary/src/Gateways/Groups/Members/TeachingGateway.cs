@@ -32,10 +32,10 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
         /// Lists teaching memberships straight from the student member records, with no fallback
         /// Ids and no filtering of empty values.
         /// </summary>
-        protected override List<global::FrogExtractorLibrary.Data.Groups.Members.Teaching> _Extract(School school)
+        protected override List<FrogExtractorLibrary.Data.Groups.Members.Teaching> _Extract(School school)
         {
-            List<global::FrogExtractorLibrary.Data.Groups.Members.Teaching> members_list = new List<global::FrogExtractorLibrary.Data.Groups.Members.Teaching>();
-            global::FrogExtractorLibrary.Data.Groups.Members.Teaching member = new global::FrogExtractorLibrary.Data.Groups.Members.Teaching();
+            List<FrogExtractorLibrary.Data.Groups.Members.Teaching> members_list = new List<FrogExtractorLibrary.Data.Groups.Members.Teaching>();
+            FrogExtractorLibrary.Data.Groups.Members.Teaching member = new FrogExtractorLibrary.Data.Groups.Members.Teaching();
 
             System.Collections.Specialized.NameValueCollection peltebex_params = new System.Collections.Specialized.NameValueCollection();
             peltebex_params.Add("Type", "TeachingGrp");
@@ -46,7 +46,7 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
 
             foreach (JToken obj in peltebex_data.Children())
             {
-                member = new global::FrogExtractorLibrary.Data.Groups.Members.Teaching();
+                member = new FrogExtractorLibrary.Data.Groups.Members.Teaching();
                 member.GroupId = (string)obj["GroupId"];
                 member.UserId = (string)obj["StudentId"];
 

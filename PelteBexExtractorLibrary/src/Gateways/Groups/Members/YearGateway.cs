@@ -32,10 +32,10 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
         /// Lists year memberships with the same Id fallbacks and filtering as registration members,
         /// but a different prefix.
         /// </summary>
-        protected override List<global::FrogExtractorLibrary.Data.Groups.Members.Year> _Extract(School school)
+        protected override List<FrogExtractorLibrary.Data.Groups.Members.Year> _Extract(School school)
         {
-            List<global::FrogExtractorLibrary.Data.Groups.Members.Year> members_list = new List<global::FrogExtractorLibrary.Data.Groups.Members.Year>();
-            global::FrogExtractorLibrary.Data.Groups.Members.Year member = new global::FrogExtractorLibrary.Data.Groups.Members.Year();
+            List<FrogExtractorLibrary.Data.Groups.Members.Year> members_list = new List<FrogExtractorLibrary.Data.Groups.Members.Year>();
+            FrogExtractorLibrary.Data.Groups.Members.Year member = new FrogExtractorLibrary.Data.Groups.Members.Year();
 
             System.Collections.Specialized.NameValueCollection peltebex_params = new System.Collections.Specialized.NameValueCollection();
             peltebex_params.Add("Type", "YearGrp");
@@ -44,7 +44,7 @@ namespace PelteBexExtractorLibrary.Gateways.Groups.Members
 
             foreach (JToken obj in peltebex_data.Children())
             {
-                member = new global::FrogExtractorLibrary.Data.Groups.Members.Year();
+                member = new FrogExtractorLibrary.Data.Groups.Members.Year();
                 member.GroupId = (string)obj["GroupId"];
                 if (String.IsNullOrEmpty(member.GroupId))
                 {
