@@ -372,14 +372,14 @@ namespace PelteBexExtractorLibrary
 
             custom_settings.Add(custom_setting_estab_secret);
 
-            FrogExtractorLibrary.Settings.Custom custom_setting_timtable_class_name = new FrogExtractorLibrary.Settings.Custom("UseTimetableClassNames");
+            FrogExtractorLibrary.Settings.Custom custom_setting_timetable_class_name = new FrogExtractorLibrary.Settings.Custom("UseTimetableClassNames");
 
-            custom_setting_timtable_class_name.Description = "Use Timetable Class Names";
-            custom_setting_timtable_class_name.Name = "Use Timetable Class Names";
+            custom_setting_timetable_class_name.Description = "Use Timetable Class Names";
+            custom_setting_timetable_class_name.Name = "Use Timetable Class Names";
             // Typed as bool, so the host can treat the value as a flag.
-            custom_setting_timtable_class_name.DataType = typeof(System.Boolean);
+            custom_setting_timetable_class_name.DataType = typeof(System.Boolean);
 
-            custom_settings.Add(custom_setting_timtable_class_name);
+            custom_settings.Add(custom_setting_timetable_class_name);
 
             return custom_settings;
         }

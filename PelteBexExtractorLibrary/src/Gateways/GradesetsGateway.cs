@@ -51,28 +51,28 @@ namespace PelteBexExtractorLibrary.Gateways
 
         protected override List<Gradeset> _Extract(School school)
         {
-            List<Gradeset> YearGroupings = new List<Gradeset>();
-            Gradeset yr = new Gradeset();
+            List<Gradeset> gradesets = new List<Gradeset>();
+            Gradeset gradeset = new Gradeset();
 
             // Reads through the static Controller.Instance rather than the stored controller
             // field.
-            dynamic gb = Controller.Instance.getGradesetStructure(school);
-            JArray vl = (JArray)gb["GradeSets"];
+            dynamic gradesetStructure = Controller.Instance.getGradesetStructure(school);
+            JArray gradesetsJson = (JArray)gradesetStructure["GradeSets"];
 
             // One Gradeset per entry; an empty GradeSets array yields an empty list, and the
             // source Notes field becomes Description.
-            foreach (JToken g in vl.Children())
+            foreach (JToken g in gradesetsJson.Children())
             {
-                yr = new Gradeset();
-                yr.Id = (string)g["Id"];
-                yr.Name = (string)g["Name"];
-                yr.Description = (string)g["Notes"];
-                YearGroupings.Add(yr);
+                gradeset = new Gradeset();
+                gradeset.Id = (string)g["Id"];
+                gradeset.Name = (string)g["Name"];
+                gradeset.Description = (string)g["Notes"];
+                gradesets.Add(gradeset);
 
             }
 
 
-            return YearGroupings;
+            return gradesets;
         }
     }
 }

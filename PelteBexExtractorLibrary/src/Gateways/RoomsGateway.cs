@@ -42,11 +42,11 @@ namespace PelteBexExtractorLibrary.Gateways
             List<Room> allRooms = new List<Room>();
             Room room = new Room();
 
-            dynamic vl = Controller.Instance.getTimetableStructure(school);
-            JArray pq = (JArray)vl["TTRooms"];
+            dynamic ttstructure = Controller.Instance.getTimetableStructure(school);
+            JArray roomsJson = (JArray)ttstructure["TTRooms"];
 
             // Each room is copied field for field; no de-duplication by Id is done.
-            foreach (JToken r in pq.Children())
+            foreach (JToken r in roomsJson.Children())
             {
                 room = new Room();
                 room.Id = (string)r["Id"];

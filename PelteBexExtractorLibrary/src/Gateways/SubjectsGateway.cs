@@ -49,17 +49,17 @@ namespace PelteBexExtractorLibrary.Gateways
             List<Subject> allSubjects = new List<Subject>();
             Subject sub = new Subject();
 
-            dynamic vl = Controller.Instance.getTimetableStructure(school);
-            JArray pq = (JArray)vl["TTSubjects"];
+            dynamic ttstructure = Controller.Instance.getTimetableStructure(school);
+            JArray subjectsJson = (JArray)ttstructure["TTSubjects"];
 
             // Every TTSubjects entry becomes a Subject, so only subjects present in the timetable
             // structure are extracted.
-            foreach (JToken r in pq.Children())
+            foreach (JToken subjectObj in subjectsJson.Children())
             {
                 sub = new Subject();
-                sub.Id = (string)r["Id"];
-                sub.Name = (string)r["Name"];
-                sub.Code = (string)r["Code"];
+                sub.Id = (string)subjectObj["Id"];
+                sub.Name = (string)subjectObj["Name"];
+                sub.Code = (string)subjectObj["Code"];
                 allSubjects.Add(sub);
             }
 

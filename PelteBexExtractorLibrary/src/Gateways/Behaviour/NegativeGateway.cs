@@ -59,15 +59,15 @@ namespace PelteBexExtractorLibrary.Gateways.Behaviour
             parameters["conductCategory"] = "Beh";
             parameters["DateFrom"] = from.ToString("yyyy-MM-dd");
             parameters["DateTo"] = to.ToString("yyyy-MM-dd");
-            var jsonArray = Controller.Instance.ApiCall(school, "xod.1.ConductForDateRange", parameters);
-            var studentConducts = (JArray)jsonArray["Conducts"];
+            var result = Controller.Instance.ApiCall(school, "xod.1.ConductForDateRange", parameters);
+            var conducts = (JArray)result["Conducts"];
 
             // The student rows are grouped by ConductId before the conducts are walked, so each
             // conduct finds its rows in one lookup instead of scanning the array. Several rows can
             // share one ConductId, which is why each key holds a list.
-            var theseStudentConducts = (JArray)jsonArray["StudentConducts"];
+            var studentConducts = (JArray)result["StudentConducts"];
             var studentConductsLookup = new Dictionary<string, List<JToken>>();
-            foreach (var studentConduct in theseStudentConducts.Children())
+            foreach (var studentConduct in studentConducts.Children())
             {
                 if (!studentConductsLookup.ContainsKey((string)studentConduct["ConductId"]))
                 {
@@ -77,9 +77,9 @@ namespace PelteBexExtractorLibrary.Gateways.Behaviour
             }
 
             // The staff rows are grouped the same way to fill TeacherIds.
-            var theseStaffConducts = (JArray)jsonArray["StaffConducts"];
+            var staffConducts = (JArray)result["StaffConducts"];
             var staffConductsLookup = new Dictionary<string, List<JToken>>();
-            foreach (var staffConduct in theseStaffConducts.Children())
+            foreach (var staffConduct in staffConducts.Children())
             {
                 if (!staffConductsLookup.ContainsKey((string)staffConduct["ConductId"]))
                 {
@@ -90,16 +90,16 @@ namespace PelteBexExtractorLibrary.Gateways.Behaviour
 
             // Each conduct gives exactly one Negative. A conduct with no student or staff rows
             // still gets one, with empty StudentIds or TeacherIds.
-            foreach (var studentConduct in studentConducts.Children())
+            foreach (var conduct in conducts.Children())
             {
                 negative = new Negative();
-                negative.Id = (string)studentConduct["Id"];
+                negative.Id = (string)conduct["Id"];
 
-                if (studentConductsLookup.ContainsKey((string)studentConduct["Id"]))
+                if (studentConductsLookup.ContainsKey((string)conduct["Id"]))
                 {
                     // Points and Outcome are single values but are read from every student row, so
                     // the last row for the conduct wins.
-                    foreach (var studentsConduct in studentConductsLookup[((string)studentConduct["Id"])])
+                    foreach (var studentsConduct in studentConductsLookup[((string)conduct["Id"])])
                     {
                         negative.StudentIds.Add((string)studentsConduct["StudentId"]);
                         if ((studentsConduct["Points"] != null) &&
@@ -112,51 +112,51 @@ namespace PelteBexExtractorLibrary.Gateways.Behaviour
                     }
                 }
 
-                if ((studentConduct["Activity"] != null) &&
-                    (studentConduct["Activity"].Type != JTokenType.Null))
-                    negative.Activity = (string)studentConduct["Activity"];
+                if ((conduct["Activity"] != null) &&
+                    (conduct["Activity"].Type != JTokenType.Null))
+                    negative.Activity = (string)conduct["Activity"];
 
-                if ((studentConduct["ConductType"] != null) &&
-                   (studentConduct["ConductType"].Type != JTokenType.Null))
-                    negative.BehaviourTypes.Add((string)studentConduct["ConductType"]);
+                if ((conduct["ConductType"] != null) &&
+                   (conduct["ConductType"].Type != JTokenType.Null))
+                    negative.BehaviourTypes.Add((string)conduct["ConductType"]);
 
-                if ((studentConduct["Description"] != null) &&
-                   (studentConduct["Description"].Type != JTokenType.Null))
-                    negative.Description = (string)studentConduct["Description"];
+                if ((conduct["Description"] != null) &&
+                   (conduct["Description"].Type != JTokenType.Null))
+                    negative.Description = (string)conduct["Description"];
 
-                if ((studentConduct["Date"] != null) &&
-                  (studentConduct["Date"].Type != JTokenType.Null))
-                    negative.Date = (DateTime?)studentConduct["Date"];
+                if ((conduct["Date"] != null) &&
+                  (conduct["Date"].Type != JTokenType.Null))
+                    negative.Date = (DateTime?)conduct["Date"];
 
-                if ((studentConduct["Location"] != null) &&
-                  (studentConduct["Location"].Type != JTokenType.Null))
-                    negative.Location = (string)studentConduct["Location"];
+                if ((conduct["Location"] != null) &&
+                  (conduct["Location"].Type != JTokenType.Null))
+                    negative.Location = (string)conduct["Location"];
 
                 // This runs after the student rows, so an Outcome on the conduct itself replaces
                 // any Outcome taken from a student row.
-                if ((studentConduct["Outcome"] != null) &&
-                  (studentConduct["Outcome"].Type != JTokenType.Null))
-                    negative.Outcome = (string)studentConduct["Outcome"];
+                if ((conduct["Outcome"] != null) &&
+                  (conduct["Outcome"].Type != JTokenType.Null))
+                    negative.Outcome = (string)conduct["Outcome"];
 
-                if ((studentConduct["Status"] != null) &&
-                  (studentConduct["Status"].Type != JTokenType.Null))
-                    negative.Status = (string)studentConduct["Status"];
+                if ((conduct["Status"] != null) &&
+                  (conduct["Status"].Type != JTokenType.Null))
+                    negative.Status = (string)conduct["Status"];
 
-                if ((studentConduct["Subject"] != null) &&
-                  (studentConduct["Subject"].Type != JTokenType.Null))
-                    negative.SubjectId = (string)studentConduct["Subject"];
+                if ((conduct["Subject"] != null) &&
+                  (conduct["Subject"].Type != JTokenType.Null))
+                    negative.SubjectId = (string)conduct["Subject"];
 
-                if (staffConductsLookup.ContainsKey((string)studentConduct["Id"]))
+                if (staffConductsLookup.ContainsKey((string)conduct["Id"]))
                 {
-                    foreach (var staffConduct in staffConductsLookup[((string)studentConduct["Id"])])
+                    foreach (var staffConduct in staffConductsLookup[((string)conduct["Id"])])
                     {
                         negative.TeacherIds.Add((string)staffConduct["StaffId"]);
                     }
                 }
 
-                if ((studentConduct["Time"] != null) &&
-                (studentConduct["Time"].Type != JTokenType.Null))
-                    negative.Time = (string)studentConduct["Time"];
+                if ((conduct["Time"] != null) &&
+                (conduct["Time"].Type != JTokenType.Null))
+                    negative.Time = (string)conduct["Time"];
 
                 negatives.Add(negative);
             }

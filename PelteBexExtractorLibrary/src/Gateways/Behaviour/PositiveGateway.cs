@@ -59,14 +59,14 @@ namespace PelteBexExtractorLibrary.Gateways.Behaviour
             parameters["conductCategory"] = "Ach";
             parameters["DateFrom"] = from.ToString("yyyy-MM-dd");
             parameters["DateTo"] = to.ToString("yyyy-MM-dd");
-            var jsonArray = Controller.Instance.ApiCall(school, "xod.1.ConductForDateRange", parameters);
-            var studentConducts = (JArray)jsonArray["Conducts"];
+            var result = Controller.Instance.ApiCall(school, "xod.1.ConductForDateRange", parameters);
+            var conducts = (JArray)result["Conducts"];
 
             // The student rows are grouped by ConductId, with a list per key, so that several
             // students can share one achievement.
-            var theseStudentConducts = (JArray)jsonArray["StudentConducts"];
+            var studentConducts = (JArray)result["StudentConducts"];
             var studentConductsLookup = new Dictionary<string, List<JToken>>();
-            foreach (var studentConduct in theseStudentConducts.Children())
+            foreach (var studentConduct in studentConducts.Children())
             {
                 if (!studentConductsLookup.ContainsKey((string)studentConduct["ConductId"]))
                 {
@@ -75,9 +75,9 @@ namespace PelteBexExtractorLibrary.Gateways.Behaviour
                 studentConductsLookup[((string)studentConduct["ConductId"])].Add(studentConduct);
             }
 
-            var theseStaffConducts = (JArray)jsonArray["StaffConducts"];
+            var staffConducts = (JArray)result["StaffConducts"];
             var staffConductsLookup = new Dictionary<string, List<JToken>>();
-            foreach (var staffConduct in theseStaffConducts.Children())
+            foreach (var staffConduct in staffConducts.Children())
             {
                 if (!staffConductsLookup.ContainsKey((string)staffConduct["ConductId"]))
                 {
@@ -87,15 +87,15 @@ namespace PelteBexExtractorLibrary.Gateways.Behaviour
             }
 
             // Each conduct gives exactly one Positive, even if it has no student or staff rows.
-            foreach (var studentConduct in studentConducts.Children())
+            foreach (var conduct in conducts.Children())
             {
                 positive = new Positive();
-                positive.Id = (string)studentConduct["Id"];
+                positive.Id = (string)conduct["Id"];
 
-                if (studentConductsLookup.ContainsKey((string)studentConduct["Id"]))
+                if (studentConductsLookup.ContainsKey((string)conduct["Id"]))
                 {
                     // Points is read from every student row, so the last row for the conduct wins.
-                    foreach (var studentsConduct in studentConductsLookup[((string)studentConduct["Id"])])
+                    foreach (var studentsConduct in studentConductsLookup[((string)conduct["Id"])])
                     {
                         positive.StudentIds.Add((string)studentsConduct["StudentId"]);
                         if ((studentsConduct["Points"] != null) &&
@@ -104,29 +104,29 @@ namespace PelteBexExtractorLibrary.Gateways.Behaviour
                     }
                 }
 
-                if ((studentConduct["Activity"] != null) &&
-                    (studentConduct["Activity"].Type != JTokenType.Null))
-                    positive.Activity = (string)studentConduct["Activity"];
+                if ((conduct["Activity"] != null) &&
+                    (conduct["Activity"].Type != JTokenType.Null))
+                    positive.Activity = (string)conduct["Activity"];
 
-                if ((studentConduct["ConductType"] != null) &&
-                   (studentConduct["ConductType"].Type != JTokenType.Null))
-                    positive.BehaviourTypes.Add((string)studentConduct["ConductType"]);
+                if ((conduct["ConductType"] != null) &&
+                   (conduct["ConductType"].Type != JTokenType.Null))
+                    positive.BehaviourTypes.Add((string)conduct["ConductType"]);
 
-                if ((studentConduct["Description"] != null) &&
-                   (studentConduct["Description"].Type != JTokenType.Null))
-                    positive.Description = (string)studentConduct["Description"];
+                if ((conduct["Description"] != null) &&
+                   (conduct["Description"].Type != JTokenType.Null))
+                    positive.Description = (string)conduct["Description"];
 
-                if ((studentConduct["Date"] != null) &&
-                  (studentConduct["Date"].Type != JTokenType.Null))
-                    positive.Date = (DateTime?)studentConduct["Date"];
+                if ((conduct["Date"] != null) &&
+                  (conduct["Date"].Type != JTokenType.Null))
+                    positive.Date = (DateTime?)conduct["Date"];
 
-                if ((studentConduct["Subject"] != null) &&
-                  (studentConduct["Subject"].Type != JTokenType.Null))
-                    positive.SubjectId = (string)studentConduct["Subject"];
+                if ((conduct["Subject"] != null) &&
+                  (conduct["Subject"].Type != JTokenType.Null))
+                    positive.SubjectId = (string)conduct["Subject"];
 
-                if (staffConductsLookup.ContainsKey((string)studentConduct["Id"]))
+                if (staffConductsLookup.ContainsKey((string)conduct["Id"]))
                 {
-                    foreach (var staffConduct in staffConductsLookup[((string)studentConduct["Id"])])
+                    foreach (var staffConduct in staffConductsLookup[((string)conduct["Id"])])
                     {
                         positive.TeacherIds.Add((string)staffConduct["StaffId"]);
                     }

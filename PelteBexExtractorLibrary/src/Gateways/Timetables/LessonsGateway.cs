@@ -45,13 +45,13 @@ namespace PelteBexExtractorLibrary.Gateways.Timetables
             nvc_params.Add("includeLessonRooms","1");
             JObject result = Controller.Instance.ApiCall(school, "xod.1.Timetable", nvc_params);
             JArray lesson_array = (JArray)result["Lessons"];
-            JArray teaches = (JArray)result["LessonStaff"];
-            JArray learns = (JArray)result["LessonRooms"];
+            JArray staff_links = (JArray)result["LessonStaff"];
+            JArray room_links = (JArray)result["LessonRooms"];
 
             Dictionary<string, string> lesson_rooms = new Dictionary<string, string>();
-            if (learns != null)
+            if (room_links != null)
             {
-                foreach (JToken token in learns.Children())
+                foreach (JToken token in room_links.Children())
                 {
                     // Room links are keyed by their LessonId, as the staff links are. RoomId is
                     // used when present, and Code otherwise.
@@ -70,9 +70,9 @@ namespace PelteBexExtractorLibrary.Gateways.Timetables
             }
 
             Dictionary<string, string> lesson_staff = new Dictionary<string, string>();
-            if (teaches != null)
+            if (staff_links != null)
             {
-                foreach (JToken token in teaches.Children())
+                foreach (JToken token in staff_links.Children())
                 {
                     // If a lesson has more than one staff row, only the first teacher is kept.
                     if (!lesson_staff.ContainsKey((string)token["LessonId"]))
@@ -94,7 +94,7 @@ namespace PelteBexExtractorLibrary.Gateways.Timetables
 
                     // Without a LessonRooms list, the lesson's own RoomCodes value is used as the
                     // room.
-                    if (learns == null && token["RoomCodes"] != null)
+                    if (room_links == null && token["RoomCodes"] != null)
                     {
                         lesson.RoomId = (string)token["RoomCodes"];
                     }

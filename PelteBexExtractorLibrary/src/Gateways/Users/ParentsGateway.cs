@@ -69,12 +69,12 @@ namespace PelteBexExtractorLibrary.Gateways.Users
             NameValueCollection parameters = new NameValueCollection();
 
            // No parameters are sent, so the whole contact list is fetched for the school.
-           JArray mylist = Controller.Instance.ApiCallNew(school, "xod.1.Contacts", parameters, "Contacts");
+           JArray contactsJson = Controller.Instance.ApiCallNew(school, "xod.1.Contacts", parameters, "Contacts");
             
            // The List.Contains check is linear, so cost grows as contacts times priority-one
            // links; a contact linked to several students appears once in the output, since the
            // loop runs over contacts.
-           foreach (JToken t in mylist.Children())
+           foreach (JToken t in contactsJson.Children())
                {
                    // only bring across contacts found in the priority 1 list
                    if (contactIDs.Contains((string)t["Id"]))
@@ -101,9 +101,9 @@ namespace PelteBexExtractorLibrary.Gateways.Users
 
             // The same ContactId can be added more than once when a contact has priority 1 for
             // several students; the only effect is a longer lookup list.
-            JArray vl = Controller.Instance.ApiCallNew(school, "xod.1.StudentContacts", parameters, "StudentContact");
+            JArray studentContactsJson = Controller.Instance.ApiCallNew(school, "xod.1.StudentContacts", parameters, "StudentContact");
 
-            foreach (JToken t in vl.Children())
+            foreach (JToken t in studentContactsJson.Children())
             {
                 // only bring across parents with the Marked as Parent flag
                 if (t["parresp"] == null || (string)t["parresp"] == "1")
@@ -122,8 +122,8 @@ namespace PelteBexExtractorLibrary.Gateways.Users
         private Parent parseParent(JToken parent_token)
         {
             // dump each parent into a Parent object for processing by the core system.
-            Parent dp = new Parent();
-            dp.Id = (string)parent_token["Id"];
+            Parent parent = new Parent();
+            parent.Id = (string)parent_token["Id"];
 
             // " & " in a name is written as " and " in the token, from which the names below are set.
             if ((string)parent_token["Forename"] != null)
@@ -146,15 +146,15 @@ namespace PelteBexExtractorLibrary.Gateways.Users
 
             // The chosen and legal names are set from the same source fields, because contacts
             // carry only one form of each name.
-            dp.ChosenForename = dp.LegalForename = (string)parent_token["Forename"];
-            dp.ChosenSurname = dp.LegalSurname = (string)parent_token["Surname"];
-            dp.HomeEmail = (string)parent_token["HomeEmail"];
-            dp.HomeTel = (string)parent_token["HomePhone"];
-            dp.HomeMobile = (string)parent_token["MobilePhone"];
-            dp.WorkEmail = (string)parent_token["WorkEmail"];
-            dp.WorkTel = (string)parent_token["WorkTel"];
+            parent.ChosenForename = parent.LegalForename = (string)parent_token["Forename"];
+            parent.ChosenSurname = parent.LegalSurname = (string)parent_token["Surname"];
+            parent.HomeEmail = (string)parent_token["HomeEmail"];
+            parent.HomeTel = (string)parent_token["HomePhone"];
+            parent.HomeMobile = (string)parent_token["MobilePhone"];
+            parent.WorkEmail = (string)parent_token["WorkEmail"];
+            parent.WorkTel = (string)parent_token["WorkTel"];
 
-            return dp;
+            return parent;
         }
 
         protected override bool _HasDualReg()

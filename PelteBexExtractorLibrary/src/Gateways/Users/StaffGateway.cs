@@ -75,9 +75,9 @@ namespace PelteBexExtractorLibrary.Gateways.Users
             NameValueCollection parameters = new NameValueCollection();
             parameters.Add("staffStatus","Current");
 
-            JArray vl = Controller.Instance.ApiCallNew(school, "xod.1.Staff", parameters, "Staff");
+            JArray staffJson = Controller.Instance.ApiCallNew(school, "xod.1.Staff", parameters, "Staff");
             string staffId=string.Empty;
-            foreach (JToken t in vl.Children())
+            foreach (JToken t in staffJson.Children())
             {
                 // Non-teaching staff are every current staff record whose IsTeacher flag parses
                 // false.
@@ -125,9 +125,9 @@ namespace PelteBexExtractorLibrary.Gateways.Users
             parameters.Add("options","teachersOnly");
             parameters.Add("staffStatus", "Current");
 
-            JArray vl = Controller.Instance.ApiCallNew(school, "xod.1.Staff", parameters, "Staff");
+            JArray staffJson = Controller.Instance.ApiCallNew(school, "xod.1.Staff", parameters, "Staff");
             string staffId=string.Empty;
-            foreach (JToken t in vl.Children())
+            foreach (JToken t in staffJson.Children())
             {
                 // we know all the staff are teachers
                 if (controller.parseBool(t,"IsTeacher"))
@@ -234,20 +234,20 @@ namespace PelteBexExtractorLibrary.Gateways.Users
             parameters.Add("UDFName", "Staff UserName");
 
             // create a dictionary for interaction later, and just return that
-            Dictionary<string, string> xml_values = new Dictionary<string, string>();
+            Dictionary<string, string> usernames = new Dictionary<string, string>();
 
             try
             {
-                JArray vl = Controller.Instance.ApiCallNew(school, "xod.1.StudentUDFs", parameters, "StudentUDFs");
-                foreach (JToken t in vl.Children())
+                JArray udfsJson = Controller.Instance.ApiCallNew(school, "xod.1.StudentUDFs", parameters, "StudentUDFs");
+                foreach (JToken t in udfsJson.Children())
                 {
                     // make the UDFName lower case, so we can string compare, no matter the case
                     string UDFName = ((string)t["UDFName"])?.ToLower();
 
                     // filter the xml, as we might find the same UDF against a Student (which would be a duplicate number).
-                    if (UDFName == "staff username" && !xml_values.ContainsKey((string)t["StudentId"]))
+                    if (UDFName == "staff username" && !usernames.ContainsKey((string)t["StudentId"]))
                     {
-                        xml_values.Add((string)t["StudentId"], (string)t["UDFValue"]);
+                        usernames.Add((string)t["StudentId"], (string)t["UDFValue"]);
                     }
                 }
             }
@@ -256,7 +256,7 @@ namespace PelteBexExtractorLibrary.Gateways.Users
                 // do nothing.
             }
 
-            return xml_values;
+            return usernames;
         }
     }
 }

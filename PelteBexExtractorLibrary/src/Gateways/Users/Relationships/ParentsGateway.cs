@@ -76,28 +76,28 @@ namespace PelteBexExtractorLibrary.Gateways.Users.Relationships
         /// </summary>
         Parents parseRel(JToken rel_token)
         {
-            Parents a = new Parents();
+            Parents link = new Parents();
             try
             {
-                a.Id = (string)rel_token["Id"];
-                a.ChildId = (string)rel_token["StudentId"];
-                a.ParentId = (string)rel_token["ContactId"];
-                a.ParentalResponsibililty = true;
+                link.Id = (string)rel_token["Id"];
+                link.ChildId = (string)rel_token["StudentId"];
+                link.ParentId = (string)rel_token["ContactId"];
+                link.ParentalResponsibililty = true;
 
                 if(string.IsNullOrEmpty((string)rel_token["Relationship"]))
                 {
-                    a.RelationshipType = RelationshipType.UNKNOWN;
+                    link.RelationshipType = RelationshipType.UNKNOWN;
                 }
                 else
                 {
-                    a.RelationshipType = parseRelationshipType((string)rel_token["Relationship"]);
+                    link.RelationshipType = parseRelationshipType((string)rel_token["Relationship"]);
                 }
             }
             catch(Exception)
             {
-                a = null;
+                link = null;
             }
-            return a;
+            return link;
         }
 
         protected override bool _HasDualReg()
